@@ -37,7 +37,7 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
     /// </summary>
     public BinaryBufferStream(byte[] buffer)
     {
-        storage = buffer ?? throw new ArgumentNullException(MessageLookup.GetString(1471081406));
+        storage = buffer ?? throw new ArgumentNullException(MessageLookup.DecodeString(1471081406));
         length = buffer.Length;
         isOpen = true;
     }
@@ -294,7 +294,7 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
         }
         if (value > storage.Length)
         {
-            throw new Exception(MessageLookup.GetString(1471081397));
+            throw new Exception(MessageLookup.DecodeString(1471081397));
         }
         // Length may not exceed capacity. Shrinking keeps the bytes but hides them from reads and
         // ToArray.
@@ -957,7 +957,7 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
         {
             return false;
         }
-        throw new Exception(MessageLookup.GetString(1471081374));
+        throw new Exception(MessageLookup.DecodeString(1471081374));
     }
     /// <summary>
     /// Writes only the marker, never the value itself.
@@ -1065,12 +1065,44 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
             default:
                 // Unknown formats throw before anything is written, so the stream is left
                 // unchanged.
-                throw new Exception(MessageLookup.GetString(1471081435));
+                throw new Exception(MessageLookup.DecodeString(1471081435));
         }
         // Length prefix in the default order, then the serialized bytes.
         WriteInt32(data.Length, null);
         WriteBytes(data);
         return this;
+    }
+    /// <summary>
+    /// Reads what WriteObject wrote: the Int32 length in the default order, then that many bytes
+    /// in the given format. Length 0 gives default(T).
+    /// </summary>
+    public T ReadObject<T>(SerializationFormat format)
+    {
+        int count = ReadInt32(null);
+        if (count == 0)
+        {
+            return default(T);
+        }
+        T value;
+        switch (format)
+        {
+            case SerializationFormat.Binary:
+                value = ObjectSerializer.DeserializeBinary<T>(GetBuffer(), PositionAsInt(), count);
+                break;
+            case SerializationFormat.Xml:
+                value = ObjectSerializer.DeserializeXml<T>(GetBuffer(), PositionAsInt(), count);
+                break;
+            case SerializationFormat.Json:
+                value = ObjectSerializer.FromJson<T>(Encoding.UTF8.GetString(GetBuffer(), PositionAsInt(), count));
+                break;
+            case SerializationFormat.Custom:
+                value = ObjectSerializer.DeserializeCustom<T>(GetBuffer(), PositionAsInt(), count);
+                break;
+            default:
+                throw new Exception(MessageLookup.DecodeString(1471081435));
+        }
+        SetPosition(PositionAsInt() + count);
+        return value;
     }
 
     #region Async-methods.
@@ -1339,6 +1371,10 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
     TimeSpan ReadTimeSpanAsync_Private()
     {
         return this.ReadTimeSpan();
+    }
+    T ReadObjectAsync_Private<T>(SerializationFormat format)
+    {
+        return this.ReadObject<T>(format);
     }
 
     #endregion

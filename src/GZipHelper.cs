@@ -35,7 +35,7 @@ public static class GZipHelper {
 		using (var gzip = new GZipStream(new MemoryStream(data, offset, length), CompressionMode.Decompress)) {
 			// Reads in 64 KB chunks from the pooled buffer, which the finally block returns even
 			// if reading throws.
-			var buffer = BufferPool.exl().gkm(65536, false);
+			var buffer = BufferPool.GetShared().Rent(65536, false);
 			try {
 				int count;
 				while ((count = gzip.Read(buffer, 0, buffer.Length)) != 0) {
@@ -43,7 +43,7 @@ public static class GZipHelper {
 				}
 				gzip.Close();
 			} finally {
-				BufferPool.exl().exl(buffer);
+				BufferPool.GetShared().Return(buffer);
 			}
 		}
 	}

@@ -25,8 +25,8 @@ public sealed class EndianCodec
     /// </summary>
     static EndianCodec()
     {
-        LittleEndian = new EndianCodec(EndianType.Big);
-        BigEndian = new EndianCodec(EndianType.Little);
+        LittleEndian = new EndianCodec(EndianType.Little);
+        BigEndian = new EndianCodec(EndianType.Big);
         SetDefaultOrder(EndianType.Little);
     }
 
@@ -35,7 +35,7 @@ public sealed class EndianCodec
         order = endianType;
     }
 
-    public static EndianCodec GetCurrent()
+    public static EndianCodec GetDefault()
     {
         return current;
     }
@@ -55,11 +55,11 @@ public sealed class EndianCodec
         switch (value)
         {
             case EndianType.Little:
-                current = BigEndian;
+                current = LittleEndian;
                 break;
 
             case EndianType.Big:
-                current = LittleEndian;
+                current = BigEndian;
                 break;
         }
     }
@@ -89,7 +89,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public ushort ReadUInt16(byte[] data, int offset)
+    public ushort ToUInt16(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -113,7 +113,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public ulong ReadUInt64(byte[] data, int offset)
+    public ulong ToUInt64(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -133,7 +133,7 @@ public sealed class EndianCodec
         return BitConverter.GetBytes(value);
     }
 
-    public bool ReadBoolean(byte[] data, int offset)
+    public bool ToBoolean(byte[] data, int offset)
     {
         return BitConverter.ToBoolean(data, offset);
     }
@@ -148,7 +148,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public char ReadChar(byte[] data, int offset)
+    public char ToChar(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -170,7 +170,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public short ReadInt16(byte[] data, int offset)
+    public short ToInt16(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -192,7 +192,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public int ReadInt32(byte[] data, int offset)
+    public int ToInt32(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -214,7 +214,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public long ReadInt64(byte[] data, int offset)
+    public long ToInt64(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -236,7 +236,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public uint ReadUInt32(byte[] data, int offset)
+    public uint ToUInt32(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -258,7 +258,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public float ReadSingle(byte[] data, int offset)
+    public float ToSingle(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -280,7 +280,7 @@ public sealed class EndianCodec
         return bs;
     }
 
-    public double ReadDouble(byte[] data, int offset)
+    public double ToDouble(byte[] data, int offset)
     {
         if (IsNativeOrder())
         {
@@ -519,6 +519,11 @@ public static class NameMapper
 public abstract class MessageBase : ReceiverBase, IMessage
 {
     protected long Size;
+
+    /// <summary>
+    /// Runs once the headers and Size are set, so overrides can read both there.
+    /// </summary>
+    protected abstract void OnHeadersParsed();
 
     private HeaderCollection headers;
 
