@@ -1093,7 +1093,7 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
                 value = ObjectSerializer.DeserializeXml<T>(GetBuffer(), PositionAsInt(), count);
                 break;
             case SerializationFormat.Json:
-                value = ObjectSerializer.FromJson<T>(Encoding.UTF8.GetString(GetBuffer(), PositionAsInt(), count));
+                value = ObjectSerializer.FromJson<T>(GetStringRange(PositionAsInt(), count));
                 break;
             case SerializationFormat.Custom:
                 value = ObjectSerializer.DeserializeCustom<T>(GetBuffer(), PositionAsInt(), count);
