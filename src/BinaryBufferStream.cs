@@ -69,9 +69,7 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
     {
         get
         {
-            // False at the end of data even while the stream is open, so callers looping on
-            // CanRead stop there.
-            return isOpen && UnreadBytes() > 0;
+            return isOpen;
         }
     }
     /// <summary>
@@ -177,8 +175,13 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
         {
             throw new ObjectDisposedException(this.GetType().FullName);
         }
-        // Returns at most count bytes, fewer near the end. Returns 0 when position is at length.
+        // Returns at most count bytes, fewer near the end. Returns 0 when position is at or past
+        // length.
         int read = length - position > count ? count : UnreadBytes();
+        if (read <= 0)
+        {
+            return 0;
+        }
         Array.Copy(storage, position, buffer, offset, read);
         position += read;
         return read;
@@ -194,6 +197,14 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
     }
     public override int ReadByte()
     {
+        if (!isOpen)
+        {
+            throw new ObjectDisposedException(this.GetType().FullName);
+        }
+        if (position >= length)
+        {
+            return -1;
+        }
         var value = storage[position];
         position++;
         return value;

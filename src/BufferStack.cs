@@ -12,7 +12,7 @@ sealed class BufferStack : ConcurrentStack<byte[]> {
 	}
 
 	public long TotalBytes() {
-		return BufferSize * Count;
+		return (long)BufferSize * Count;
 	}
 
 	public bool TryPopBuffer(out byte[] buffer) {

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 
 [System.Runtime.InteropServices.ComVisible(true)]
 public sealed class DualKeyCache<T0, T1, T2>
@@ -47,7 +48,7 @@ public sealed class DualKeyCache<T0, T1, T2>
                 return true;
             }
 
-            m_Keys0.TryRemove(key0, out _);
+            m_Keys0.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(key0, raw));
         }
 
         return false;
@@ -56,9 +57,9 @@ public sealed class DualKeyCache<T0, T1, T2>
     public bool RemoveByPrimary(T0 key, out T2 value)
     {
         // Removing by one key also removes the paired key, keeping both maps describing the same
-        // entries.
+        // entries. The paired key goes only while it still holds this entry, not one added since.
         if (m_Keys0.TryRemove(key, out var raw)) {
-            m_Keys1.TryRemove(raw.fpi(), out _);
+            m_Keys1.TryRemove(new KeyValuePair<T1, DualKeyEntry<T0, T1, T2>>(raw.fpi(), raw));
             value = raw.fpj();
             return true;
         }
@@ -69,7 +70,7 @@ public sealed class DualKeyCache<T0, T1, T2>
     public bool RemoveBySecondary(T1 key, out T2 value)
     {
         if (m_Keys1.TryRemove(key, out var raw)) {
-            m_Keys0.TryRemove(raw.fph(), out _);
+            m_Keys0.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(raw.fph(), raw));
             value = raw.fpj();
             return true;
         }

@@ -181,8 +181,8 @@ internal static class JsonParser
     {
         s.Clear();
         while (i < json.Length) {
-            // Tab is not a stop character, so a tab right after a number becomes part of the token
-            // and parsing fails.
+            // Tab is not a stop character, so a tab right after a number stays in the token, where
+            // TryParse accepts it as trailing white space.
             if (json[i] == ',' || json[i] == '}' || json[i] == ']' || json[i] == ' ' || json[i] == '\n' ||
                 json[i] == '\r') {
                 break;
@@ -220,13 +220,18 @@ internal static class JsonParser
                     return s.ToString();
                 }
                 case '\\': {
-                    // Only \" and \\ are unescaped; any other backslash sequence is kept as
-                    // written, e.g. \n stays as two characters.
-                    if (json[i + 1] == '"' || json[i + 1] == '\\') {
-                        i++;
+                    // \b \f \n \r \t and \uXXXX become the characters they name; any other
+                    // escaped character, such as \" or \\, stands for itself.
+                    i++;
+                    var control = "bfnrt".IndexOf(json[i]);
+                    if (json[i] == 'u') {
+                        s.Append((char)int.Parse(json.Substring(i + 1, 4), NumberStyles.HexNumber, CultureInfo.InvariantCulture));
+                        i += 4;
+                    }
+                    else {
+                        s.Append(control >= 0 ? "\b\f\n\r\t"[control] : json[i]);
                     }
 
-                    s.Append(json[i]);
                     break;
                 }
                 default: {

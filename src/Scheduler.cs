@@ -59,11 +59,11 @@ public class Scheduler
     public static void ScheduleAfter(int time, Action a)
     {
         var obj = new object();
-        var timer = new Timer(OnTimerElapsed, obj, time, Timeout.Infinite);
+        var timer = new Timer(OnTimerElapsed, obj, Timeout.Infinite, Timeout.Infinite);
 
-        // If a very short timeout fires before this add, TryRemove finds nothing and the timer
-        // stays in the dictionary.
+        // Started only once it is in the dictionary, so even a zero timeout finds it there.
         s_Timers.TryAdd(obj, timer);
+        timer.Change(time, Timeout.Infinite);
 
         // The timer is disposed before the action runs, so an action that throws still leaves no
         // timer behind.
@@ -85,9 +85,10 @@ public class Scheduler
     public static void ScheduleWithState<T>(int time, T t, Action<T> a)
     {
         var obj = new object();
-        var timer = new Timer(OnTimerElapsed, obj, time, Timeout.Infinite);
+        var timer = new Timer(OnTimerElapsed, obj, Timeout.Infinite, Timeout.Infinite);
 
         s_Timers.TryAdd(obj, timer);
+        timer.Change(time, Timeout.Infinite);
 
         void OnTimerElapsed(object state)
         {

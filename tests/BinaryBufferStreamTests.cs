@@ -52,6 +52,8 @@ public class BinaryBufferStreamTests
         Assert.Equal(8, stream.Seek(-3, SeekOrigin.End));
         Assert.Equal(3, stream.Read(read, 0, 5));
         Assert.Equal(0, stream.Read(read, 0, 5));
+        Assert.Equal(-1, stream.ReadByte());
+        Assert.True(stream.CanRead);
         Assert.Equal(2, stream.Seek(2, SeekOrigin.Begin));
         Assert.Equal("llo", stream.GetStringRange(2, 3));
         Assert.Equal(Encoding.UTF8.GetBytes("wo"), stream.CopyRange(6, 2));

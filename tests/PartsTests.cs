@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -38,6 +40,14 @@ public class PartsTests
         Assert.True(cache.RemoveByPrimary(3, out value));
         Assert.False(cache.ContainsSecondaryKey("three"));
         Assert.False(cache.TryGetBySecondary("three", out value));
+    }
+
+    [Fact]
+    public void JsonParserDecodesEscapedCharacters()
+    {
+        int i = 0;
+        Dictionary<string, object> json = "{\"a\":\"x\\ny\\t\\u0041\\\"\"}".ParseObject(ref i, new StringBuilder(), null);
+        Assert.Equal("x\ny\tA\"", json["a"]);
     }
 
     [Fact]
