@@ -59,8 +59,8 @@ public sealed class DualKeyCache<T0, T1, T2>
         // Removing by one key also removes the paired key, keeping both maps describing the same
         // entries. The paired key goes only while it still holds this entry, not one added since.
         if (m_Keys0.TryRemove(key, out var raw)) {
-            m_Keys1.TryRemove(new KeyValuePair<T1, DualKeyEntry<T0, T1, T2>>(raw.fpi(), raw));
-            value = raw.fpj();
+            m_Keys1.TryRemove(new KeyValuePair<T1, DualKeyEntry<T0, T1, T2>>(raw.GetSecondaryKey(), raw));
+            value = raw.GetValue();
             return true;
         }
         value = default(T2);
@@ -70,8 +70,8 @@ public sealed class DualKeyCache<T0, T1, T2>
     public bool RemoveBySecondary(T1 key, out T2 value)
     {
         if (m_Keys1.TryRemove(key, out var raw)) {
-            m_Keys0.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(raw.fph(), raw));
-            value = raw.fpj();
+            m_Keys0.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(raw.GetPrimaryKey(), raw));
+            value = raw.GetValue();
             return true;
         }
         value = default(T2);
@@ -81,7 +81,7 @@ public sealed class DualKeyCache<T0, T1, T2>
     public bool TryGetByPrimary(T0 key, out T2 value)
     {
         if (m_Keys0.TryGetValue(key, out var raw)) {
-            value = raw.fpj();
+            value = raw.GetValue();
             return true;
         }
         value = default(T2);
@@ -91,7 +91,7 @@ public sealed class DualKeyCache<T0, T1, T2>
     public bool TryGetBySecondary(T1 key, out T2 value)
     {
         if (m_Keys1.TryGetValue(key, out var raw)) {
-            value = raw.fpj();
+            value = raw.GetValue();
             return true;
         }
         value = default(T2);

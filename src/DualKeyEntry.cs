@@ -19,17 +19,17 @@ public sealed class DualKeyEntry<T0, T1, T2>
         this.value = value;
     }
 
-    public T0 fph()
+    public T0 GetPrimaryKey()
     {
         return key0;
     }
 
-    public T1 fpi()
+    public T1 GetSecondaryKey()
     {
         return key1;
     }
 
-    public T2 fpj()
+    public T2 GetValue()
     {
         return value;
     }

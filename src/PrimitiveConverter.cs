@@ -8,12 +8,12 @@ public sealed class PrimitiveConverter : ConverterBase<string> {
     public PrimitiveConverter() { }
 
     /// <summary>
-    /// Only primitive types and TypeRegistry.cph are handled; anything else returns false with
+    /// Only primitive types and TypeRegistry.StringType are handled; anything else returns false with
     /// value null.
     /// </summary>
     public bool TryConvertFrom(string str, Type type, out object value) {
-        if (type.IsPrimitive || type == TypeRegistry.cph) {
-            return ValueParser.flz(str, type, out value, null);
+        if (type.IsPrimitive || type == TypeRegistry.StringType) {
+            return ValueParser.TryParse(str, type, out value, null);
         }
         value = null;
         return false;
@@ -24,7 +24,7 @@ public sealed class PrimitiveConverter : ConverterBase<string> {
             var type = value.GetType();
             // Uses the current-culture ToString, so output such as a double's decimal separator
             // follows the thread culture.
-            if (type.IsPrimitive || type == TypeRegistry.cph) {
+            if (type.IsPrimitive || type == TypeRegistry.StringType) {
                 str = value.ToString();
                 return true;
             }

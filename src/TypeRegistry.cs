@@ -7,5 +7,5 @@ public static class TypeRegistry
     /// <summary>
     /// The one non-primitive type that PrimitiveConverter handles.
     /// </summary>
-    public static readonly Type cph = typeof(string);
+    public static readonly Type StringType = typeof(string);
 }

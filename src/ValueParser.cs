@@ -18,7 +18,7 @@ public static class ValueParser
     /// Parses text into a primitive type or a string. A null provider means the current culture.
     /// Text that does not parse gives false and null.
     /// </summary>
-    public static bool flz(string text, Type type, out object value, IFormatProvider provider)
+    public static bool TryParse(string text, Type type, out object value, IFormatProvider provider)
     {
         try
         {

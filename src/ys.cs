@@ -590,7 +590,7 @@ public abstract class MessageBase : ReceiverBase, IMessage
         Size = value;
     }
 
-    public string GetName2()
+    public string GetName()
     {
         return name;
     }

@@ -65,7 +65,7 @@ public class MessageBaseTests
         Assert.Equal(12, message.GetSize());
         Assert.Equal(12, message.SizeSeen);
         Assert.Equal("12", message.LengthSeen);
-        Assert.Equal("text/plain", message.GetName2());
+        Assert.Equal("text/plain", message.GetName());
         Assert.Equal("a:80", message.GetHeaderValue("host"));
         Assert.Equal(2 + header.Length, stream.PositionAsInt());
     }
