@@ -4,8 +4,8 @@ using System.Collections.Generic;
 [System.Runtime.InteropServices.ComVisible(true)]
 public sealed class DualKeyCache<T0, T1, T2>
 {
-    readonly ConcurrentDictionary<T0, DualKeyEntry<T0, T1, T2>> m_Keys0 = new ConcurrentDictionary<T0, DualKeyEntry<T0, T1, T2>>();
-    readonly ConcurrentDictionary<T1, DualKeyEntry<T0, T1, T2>> m_Keys1 = new ConcurrentDictionary<T1, DualKeyEntry<T0, T1, T2>>();
+    readonly ConcurrentDictionary<T0, DualKeyEntry<T0, T1, T2>> m_PrimaryKeys = new ConcurrentDictionary<T0, DualKeyEntry<T0, T1, T2>>();
+    readonly ConcurrentDictionary<T1, DualKeyEntry<T0, T1, T2>> m_SecondaryKeys = new ConcurrentDictionary<T1, DualKeyEntry<T0, T1, T2>>();
 
     public DualKeyCache()
     {
@@ -16,23 +16,23 @@ public sealed class DualKeyCache<T0, T1, T2>
     /// </summary>
     public int Count()
     {
-        return m_Keys0.Count;
+        return m_PrimaryKeys.Count;
     }
 
     public void Clear()
     {
-        m_Keys0.Clear();
-        m_Keys1.Clear();
+        m_PrimaryKeys.Clear();
+        m_SecondaryKeys.Clear();
     }
 
     public bool ContainsSecondaryKey(T1 key)
     {
-        return m_Keys1.ContainsKey(key);
+        return m_SecondaryKeys.ContainsKey(key);
     }
 
     public bool ContainsPrimaryKey(T0 key)
     {
-        return m_Keys0.ContainsKey(key);
+        return m_PrimaryKeys.ContainsKey(key);
     }
 
     /// <summary>
@@ -41,14 +41,14 @@ public sealed class DualKeyCache<T0, T1, T2>
     /// </summary>
     public bool Add(T0 key0, T1 key1, T2 value)
     {
-        var raw = new DualKeyEntry<T0, T1, T2>(key0, key1, value);
+        var entry = new DualKeyEntry<T0, T1, T2>(key0, key1, value);
 
-        if (m_Keys0.TryAdd(key0, raw)) {
-            if (m_Keys1.TryAdd(key1, raw)) {
+        if (m_PrimaryKeys.TryAdd(key0, entry)) {
+            if (m_SecondaryKeys.TryAdd(key1, entry)) {
                 return true;
             }
 
-            m_Keys0.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(key0, raw));
+            m_PrimaryKeys.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(key0, entry));
         }
 
         return false;
@@ -58,9 +58,9 @@ public sealed class DualKeyCache<T0, T1, T2>
     {
         // Removing by one key also removes the paired key, keeping both maps describing the same
         // entries. The paired key goes only while it still holds this entry, not one added since.
-        if (m_Keys0.TryRemove(key, out var raw)) {
-            m_Keys1.TryRemove(new KeyValuePair<T1, DualKeyEntry<T0, T1, T2>>(raw.GetSecondaryKey(), raw));
-            value = raw.GetValue();
+        if (m_PrimaryKeys.TryRemove(key, out var entry)) {
+            m_SecondaryKeys.TryRemove(new KeyValuePair<T1, DualKeyEntry<T0, T1, T2>>(entry.GetSecondaryKey(), entry));
+            value = entry.GetValue();
             return true;
         }
         value = default(T2);
@@ -69,9 +69,9 @@ public sealed class DualKeyCache<T0, T1, T2>
 
     public bool RemoveBySecondary(T1 key, out T2 value)
     {
-        if (m_Keys1.TryRemove(key, out var raw)) {
-            m_Keys0.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(raw.GetPrimaryKey(), raw));
-            value = raw.GetValue();
+        if (m_SecondaryKeys.TryRemove(key, out var entry)) {
+            m_PrimaryKeys.TryRemove(new KeyValuePair<T0, DualKeyEntry<T0, T1, T2>>(entry.GetPrimaryKey(), entry));
+            value = entry.GetValue();
             return true;
         }
         value = default(T2);
@@ -80,8 +80,8 @@ public sealed class DualKeyCache<T0, T1, T2>
 
     public bool TryGetByPrimary(T0 key, out T2 value)
     {
-        if (m_Keys0.TryGetValue(key, out var raw)) {
-            value = raw.GetValue();
+        if (m_PrimaryKeys.TryGetValue(key, out var entry)) {
+            value = entry.GetValue();
             return true;
         }
         value = default(T2);
@@ -90,8 +90,8 @@ public sealed class DualKeyCache<T0, T1, T2>
 
     public bool TryGetBySecondary(T1 key, out T2 value)
     {
-        if (m_Keys1.TryGetValue(key, out var raw)) {
-            value = raw.GetValue();
+        if (m_SecondaryKeys.TryGetValue(key, out var entry)) {
+            value = entry.GetValue();
             return true;
         }
         value = default(T2);

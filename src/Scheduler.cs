@@ -16,7 +16,7 @@ public class Scheduler
     /// <summary>
     /// Provide initial empty task
     /// </summary>
-    private static Task tk;
+    private static Task initializationTask;
 
     static Scheduler()
     {
@@ -146,12 +146,12 @@ public class Scheduler
     /// <returns> Completed empty task </returns>
     public static Task GetInitializationTask()
     {
-        return tk;
+        return initializationTask;
     }
 
     private static void SetTask(Task task)
     {
-        tk = task;
+        initializationTask = task;
     }
 
     /// <summary>

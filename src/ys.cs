@@ -669,19 +669,19 @@ public abstract class MessageBase : ReceiverBase, IMessage
         return GetHeaders().Get(text);
     }
 
-    public bool ReadUntilTerminator(BinaryBufferStream byteBlock, int length)
+    public bool ReadUntilTerminator(BinaryBufferStream stream, int length)
     {
         // The returned index is used as an absolute buffer position, so the header length is
         // measured from the current position. When no terminator is found, nothing is parsed and
         // the position stays where it was.
-        int num = ByteArrayExtensions.IndexOfPattern(byteBlock.GetBuffer(), byteBlock.PositionAsInt(), length, HeaderTerminator);
-        if (num > 0)
+        int terminatorIndex = ByteArrayExtensions.IndexOfPattern(stream.GetBuffer(), stream.PositionAsInt(), length, HeaderTerminator);
+        if (terminatorIndex > 0)
         {
-            int num2 = num - byteBlock.PositionAsInt();
-            ParseResponse(byteBlock.GetBuffer(), byteBlock.PositionAsInt(), num2);
+            int headerLength = terminatorIndex - stream.PositionAsInt();
+            ParseResponse(stream.GetBuffer(), stream.PositionAsInt(), headerLength);
             // The position advances by exactly the parsed header length, so the next read starts
             // where the header text ended.
-            byteBlock.SetPosition(byteBlock.PositionAsInt() + num2);
+            stream.SetPosition(stream.PositionAsInt() + headerLength);
             return true;
         }
         return false;
@@ -696,9 +696,9 @@ public abstract class MessageBase : ReceiverBase, IMessage
     {
         // Element 0 is kept as the first line, but the whole array, first line included, still
         // goes to ParseHeaders.
-        string[] array = Regex.Split(Encoding.UTF8.GetString(buffer, offset, length), MessageLookup.DecodeString(1471085192));
-        SetFirstLine(array[0]);
-        ParseHeaders(array);
+        string[] lines = Regex.Split(Encoding.UTF8.GetString(buffer, offset, length), MessageLookup.DecodeString(1471085192));
+        SetFirstLine(lines[0]);
+        ParseHeaders(lines);
 
         // If the header is missing or not a number, TryParse sets Size to 0.
         long.TryParse(GetHeader(HttpHeader.ContentLength), out Size);
@@ -723,15 +723,15 @@ public abstract class MessageBase : ReceiverBase, IMessage
         return TryProcess(buffer, offset, length);
     }
 
-    protected override void Dispose(bool dispose)
+    protected override void Dispose(bool disposing)
     {
         // A pending receive is drained once before base disposal, while IsDisposed still reports
         // false.
         if (!IsDisposed() && IsPending())
         {
-            TryReceive(out byte[] ba);
+            TryReceive(out _);
         }
-        base.Dispose(dispose);
+        base.Dispose(disposing);
     }
 
     private string FindHeader(string key)
