@@ -365,7 +365,7 @@ public sealed partial class BinaryBufferStream : Stream, IBinaryBuffer
         {
             // Growth target is the end of this write, position + count. Example: storage 100,
             // position 90, count 30 gives 100 + 30 - 10 = 120.
-            int required = storage.Length + count - (int)(storage.Length - (int)position);
+            int required = storage.Length + count - (storage.Length - (int)position);
             int newSize = storage.Length;
             // Grows by growthFactor until the write fits. With factor 1.5 and 100 bytes, 100
             // becomes 150, which covers 120. The Max with newSize + 1 ensures each pass grows by

@@ -98,7 +98,7 @@ public sealed class EndianCodec
         // The bytes are copied into a scratch array and reversed there, so the caller's buffer is
         // never modified.
         byte[] temp = new byte[2];
-        Array.Copy(data, offset, temp, 0, 2);
+        Array.Copy(data, offset, temp, 0, temp.Length);
         Array.Reverse(temp);
         return BitConverter.ToUInt16(temp, 0);
     }
@@ -120,7 +120,7 @@ public sealed class EndianCodec
             return BitConverter.ToUInt64(data, offset);
         }
         byte[] temp = new byte[8];
-        Array.Copy(data, offset, temp, 0, 8);
+        Array.Copy(data, offset, temp, 0, temp.Length);
         Array.Reverse(temp);
         return BitConverter.ToUInt64(temp, 0);
     }
@@ -404,15 +404,13 @@ public static class UnixTimeExtensions
     /// </summary>
     public static uint ToUnixTime(this in DateTime value)
     {
-        DateTime now = value;
         // Convert.ToInt64 rounds the fractional milliseconds before masking.
-        return (uint)(Convert.ToInt64(now.Subtract(UnixEpoch).TotalMilliseconds) & 4294967295L);
+        return (uint)(Convert.ToInt64(value.Subtract(UnixEpoch).TotalMilliseconds) & uint.MaxValue);
     }
 
     public static uint ToUnixTime(this in DateTimeOffset value)
     {
-        DateTimeOffset now = value;
-        return (uint)(Convert.ToInt64(now.Subtract(UnixEpochOffset).TotalMilliseconds) & 4294967295L);
+        return (uint)(Convert.ToInt64(value.Subtract(UnixEpochOffset).TotalMilliseconds) & uint.MaxValue);
     }
 }
 
