@@ -2,7 +2,8 @@ using System;
 using System.Runtime.InteropServices;
 
 /// <summary>
-/// Bases of the plug-in and handler types in ys.cs. Nothing is called on them.
+/// Bases of the plug-in and handler types in Plugins.cs and HandlerBase.cs. Nothing is called on
+/// them.
 /// </summary>
 [ComVisible(true)]
 public abstract class PluginBase
