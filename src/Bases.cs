@@ -26,7 +26,7 @@ public abstract class ConverterBase<TSource>
 }
 
 [ComVisible(true)]
-public abstract class HandlerCore<T0> : IDisposable
+public abstract class HandlerCore<TClient> : IDisposable
 {
     /// <summary>
     /// Holds nothing to release.

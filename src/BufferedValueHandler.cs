@@ -1,28 +1,28 @@
 using System.Runtime.InteropServices;
 
 [ComVisible(true)]
-public abstract class BufferedValueHandler<T0> : IValueHandler
+public abstract class BufferedValueHandler<TValue> : IValueHandler
 {
-    protected abstract int Write(BinaryBufferStream stream, T0 data);
+    protected abstract int Write(BinaryBufferStream stream, TValue data);
 
-    protected abstract T0 Read(byte[] buffer, int offset, int length);
+    protected abstract TValue Read(byte[] buffer, int offset, int length);
 
     protected BufferedValueHandler()
     {
     }
 
     /// <summary>
-    /// A value of the wrong type throws InvalidCastException. For a value-type T0, a null value
+    /// A value of the wrong type throws InvalidCastException. For a value-type TValue, a null value
     /// throws as well.
     /// </summary>
     int IValueHandler.Write(BinaryBufferStream stream, object data)
     {
-        return Write(stream, (T0)data);
+        return Write(stream, (TValue)data);
     }
 
     object IValueHandler.Read(byte[] buffer, int offset, int length)
     {
-        // For a value-type T0, the result is boxed.
+        // For a value-type TValue, the result is boxed.
         return Read(buffer, offset, length);
     }
 }

@@ -4,32 +4,32 @@ using System.Runtime.InteropServices;
 /// One DualKeyCache entry, stored under both of its keys.
 /// </summary>
 [ComVisible(true)]
-public sealed class DualKeyEntry<T0, T1, T2>
+public sealed class DualKeyEntry<TPrimary, TSecondary, TValue>
 {
-    private readonly T0 key0;
+    private readonly TPrimary key0;
 
-    private readonly T1 key1;
+    private readonly TSecondary key1;
 
-    private readonly T2 value;
+    private readonly TValue value;
 
-    public DualKeyEntry(T0 key0, T1 key1, T2 value)
+    public DualKeyEntry(TPrimary key0, TSecondary key1, TValue value)
     {
         this.key0 = key0;
         this.key1 = key1;
         this.value = value;
     }
 
-    public T0 GetPrimaryKey()
+    public TPrimary GetPrimaryKey()
     {
         return key0;
     }
 
-    public T1 GetSecondaryKey()
+    public TSecondary GetSecondaryKey()
     {
         return key1;
     }
 
-    public T2 GetValue()
+    public TValue GetValue()
     {
         return value;
     }

@@ -2,27 +2,27 @@ using System;
 using System.Runtime.InteropServices;
 
 [ComVisible(true)]
-public sealed class ExpiringPair<T0, T1> : IExpiringPair<T0, T1>, IExpiring
+public sealed class ExpiringPair<TFirst, TSecond> : IExpiringPair<TFirst, TSecond>, IExpiring
 {
     private TimeSpan lifetime;
 
-    private T0 firstValue;
+    private TFirst firstValue;
 
     private DateTime createdAt;
 
-    private T1 secondValue;
+    private TSecond secondValue;
 
     /// <summary>
-    /// The second value starts as default(T1): null for reference types, zero for numbers.
+    /// The second value starts as default(TSecond): null for reference types, zero for numbers.
     /// </summary>
-    public ExpiringPair(T0 name) : this(name, default(T1))
+    public ExpiringPair(TFirst name) : this(name, default(TSecond))
     {
     }
 
     /// <summary>
     /// createdAt uses local time, and the lifetime starts at 60 s unless changed later.
     /// </summary>
-    public ExpiringPair(T0 name, T1 data)
+    public ExpiringPair(TFirst name, TSecond data)
     {
         SetCreatedAt(DateTime.Now);
         SetLifetime(TimeSpan.FromSeconds(60.0));
@@ -40,12 +40,12 @@ public sealed class ExpiringPair<T0, T1> : IExpiringPair<T0, T1>, IExpiring
         lifetime = value;
     }
 
-    public T0 FirstValue()
+    public TFirst FirstValue()
     {
         return firstValue;
     }
 
-    public void SetFirstValue(T0 value)
+    public void SetFirstValue(TFirst value)
     {
         firstValue = value;
     }
@@ -60,12 +60,12 @@ public sealed class ExpiringPair<T0, T1> : IExpiringPair<T0, T1>, IExpiring
         createdAt = value;
     }
 
-    public T1 SecondValue()
+    public TSecond SecondValue()
     {
         return secondValue;
     }
 
-    public void SetSecondValue(T1 value)
+    public void SetSecondValue(TSecond value)
     {
         secondValue = value;
     }

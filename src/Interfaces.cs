@@ -22,7 +22,7 @@ public interface IExpiring
 {
 }
 
-public interface IExpiringPair<T0, T1>
+public interface IExpiringPair<TFirst, TSecond>
 {
 }
 
