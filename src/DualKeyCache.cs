@@ -39,16 +39,16 @@ public sealed class DualKeyCache<TPrimary, TSecondary, TValue>
     /// Both keys must be new. If the primary is added but the secondary already exists, the primary
     /// entry is removed again and false is returned, so a failed Add leaves no half entry.
     /// </summary>
-    public bool Add(TPrimary key0, TSecondary key1, TValue value)
+    public bool Add(TPrimary primaryKey, TSecondary secondaryKey, TValue value)
     {
-        var entry = new DualKeyEntry<TPrimary, TSecondary, TValue>(key0, key1, value);
+        var entry = new DualKeyEntry<TPrimary, TSecondary, TValue>(primaryKey, secondaryKey, value);
 
-        if (m_PrimaryKeys.TryAdd(key0, entry)) {
-            if (m_SecondaryKeys.TryAdd(key1, entry)) {
+        if (m_PrimaryKeys.TryAdd(primaryKey, entry)) {
+            if (m_SecondaryKeys.TryAdd(secondaryKey, entry)) {
                 return true;
             }
 
-            m_PrimaryKeys.TryRemove(new KeyValuePair<TPrimary, DualKeyEntry<TPrimary, TSecondary, TValue>>(key0, entry));
+            m_PrimaryKeys.TryRemove(new KeyValuePair<TPrimary, DualKeyEntry<TPrimary, TSecondary, TValue>>(primaryKey, entry));
         }
 
         return false;

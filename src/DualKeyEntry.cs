@@ -6,27 +6,27 @@ using System.Runtime.InteropServices;
 [ComVisible(true)]
 public sealed class DualKeyEntry<TPrimary, TSecondary, TValue>
 {
-    private readonly TPrimary key0;
+    private readonly TPrimary primaryKey;
 
-    private readonly TSecondary key1;
+    private readonly TSecondary secondaryKey;
 
     private readonly TValue value;
 
-    public DualKeyEntry(TPrimary key0, TSecondary key1, TValue value)
+    public DualKeyEntry(TPrimary primaryKey, TSecondary secondaryKey, TValue value)
     {
-        this.key0 = key0;
-        this.key1 = key1;
+        this.primaryKey = primaryKey;
+        this.secondaryKey = secondaryKey;
         this.value = value;
     }
 
     public TPrimary GetPrimaryKey()
     {
-        return key0;
+        return primaryKey;
     }
 
     public TSecondary GetSecondaryKey()
     {
-        return key1;
+        return secondaryKey;
     }
 
     public TValue GetValue()
